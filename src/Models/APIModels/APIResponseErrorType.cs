@@ -14,6 +14,7 @@ namespace wisper.Models.APIModels
         ParsingError = 1,
         UnknownError = 2,
         NetworkError = 3,
-        Timeout = 4
+        Timeout = 4,
+        Unauthorized = 5
     }
 }

@@ -85,8 +85,8 @@ namespace wisper.UI.LoginDialog
             try
             {
                 // 检查本地配置中是否有登录状态
-                string accessToken = _configManager.GetValue<string>("JWT", "");
-                string userPhone = _configManager.GetValue<string>("USERPHONE", "");
+                string accessToken = _configManager.GetValue<string>(ConfigManager.SettingsKeys.JWT, "");
+                string userPhone = _configManager.GetValue<string>(ConfigManager.SettingsKeys.UserAuth.USERPHONE, "");
 
                 // Both the token and the phone must be present. If either is missing, or reading
                 // config throws, the dialog falls back to the login layout.
@@ -161,10 +161,10 @@ namespace wisper.UI.LoginDialog
             try
             {
                 // 清除本地登录状态
-                _configManager.RemoveValue("JWT");
+                _configManager.RemoveValue(ConfigManager.SettingsKeys.JWT);
                 // USERNAME is removed too, although this dialog never writes it.
-                _configManager.RemoveValue("USERPHONE");
-                _configManager.RemoveValue("USERNAME");
+                _configManager.RemoveValue(ConfigManager.SettingsKeys.UserAuth.USERPHONE);
+                _configManager.RemoveValue(ConfigManager.SettingsKeys.UserAuth.USERNAME);
                 
                 IsLoggedIn = false;
                 UserPhone = "";
@@ -446,10 +446,10 @@ namespace wisper.UI.LoginDialog
                 if (response != null && !string.IsNullOrEmpty(response.Token))
                 {
                     // 保存登录信息
-                    _configManager.SetValue("JWT", response.Token);
+                    _configManager.SetValue(ConfigManager.SettingsKeys.JWT, response.Token);
                     // The phone is stored next to the token, and CheckLoginStatus requires both
                     // keys on the next open.
-                    _configManager.SetValue("USERPHONE", phoneNumber);
+                    _configManager.SetValue(ConfigManager.SettingsKeys.UserAuth.USERPHONE, phoneNumber);
 
                     LoginSuccessful = true;
                     LoggedInPhone = phoneNumber;

@@ -22,6 +22,7 @@ using wisper.Core.StartupManager;
 using wisper.Services.UpdateService;
 using wisper.Utils;
 using wisper.Properties;
+using wisper.UI.Controllers;
 
 namespace wisper.UI.MainWindow
 {
@@ -41,6 +42,7 @@ namespace wisper.UI.MainWindow
         private readonly ConfigManager _configManager;
         private readonly AuthService _authService;
         private readonly SystemTrayManager _trayManager;
+        private readonly SettingsController _settingsController;
 
         // 用户数据
         private ulong wordsTotal = 0; // 累计转写字数
@@ -121,6 +123,7 @@ namespace wisper.UI.MainWindow
                 _configManager = ConfigManager.Shared;
                 _authService = AuthService.Shared;
                 _trayManager = SystemTrayManager.Instance;
+                _settingsController = new SettingsController();
 
                 // 初始化UI组件
                 InitializeComponent();
@@ -383,6 +386,13 @@ namespace wisper.UI.MainWindow
                 
                 // 加载当前开机自启动设置
                 LoadCurrentStartupSettings();
+                
+                // 加载并绑定音效复选框
+                chkEnableSoundEffects.Checked = _settingsController.GetSoundEffectsEnabled();
+                chkEnableSoundEffects.CheckedChanged += (sender, e) => _settingsController.SetSoundEffectsEnabled(chkEnableSoundEffects.Checked);
+                
+                // 绑定检查更新按钮
+                btnCheckUpdate.Click += async (sender, e) => await UpdateService.Shared.CheckForUpdatesAsync(true);
                 
                 // 初始化 Over Over 设置
                 InitializeOverOverSettings();
@@ -1217,7 +1227,7 @@ namespace wisper.UI.MainWindow
                     _logger.LogInfo("仪表盘数据刷新成功");
                 }
             }
-            catch (APIResponseException ex) when (ex.ErrorType == APIErrorType.Unauthorized && ex.ErrorCode == 401)
+            catch (APIResponseException ex) when (ex.ErrorType == APIResponseErrorType.Unauthorized && ex.ErrorCode == 401)
             {
                 // Only an Unauthorized error with code 401 logs the user out; every other failure
                 // keeps the current values.
@@ -1998,11 +2008,11 @@ namespace wisper.UI.MainWindow
 
                 // 调用语音识别API
                 var response = await _qasrService.RecognizeAudioFileAsync(
-                    audioSource: "wav",
+                    fileType: "wav",
                     audioData: audioData,
-                    bundleId: frontApp?.BundleId,
+                    appID: frontApp?.BundleId,
                     appName: frontApp?.ProcessName,
-                    deviceType: "Windows",
+                    osType: "Windows",
                     outLanguage: outLanguage,
                     overOver: enableOverOver ? true : (bool?)null
                 );
@@ -2292,9 +2302,9 @@ namespace wisper.UI.MainWindow
                     maxRetries: 3,
                     retryDelayMs: 100);
                 
-                // TextInputMethod.None is the only failure signal; any other method counts as
+                // TextInputMethod.Unknown is the only failure signal; any other method counts as
                 // typed.
-                if (result.Method != TextInputMethod.None)
+                if (result.Method != TextInputMethod.Unknown)
                 {
                     _logger.LogInfo($"文本输入成功，使用方法: {result.Method}");
                     _soundEffectPlayer?.PlayRecognitionSuccessSound();
@@ -2317,8 +2327,8 @@ namespace wisper.UI.MainWindow
                                     id: response.Id,
                                     appId: frontApp?.BundleId,
                                     appName: frontApp?.ProcessName,
-                                    resultSendType: result.Method.ToString(),
-                                    terminal: "Windows"
+                                    textInputMethod: result.Method.ToString(),
+                                    osType: "Windows"
                                 );
                                 
                                 if (updateSuccess)

@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace wisper.UI
+{
+    /// <summary>
+    /// 自定义下拉框
+    /// </summary>
+    public class CustomComboBox : ComboBox
+    {
+    }
+}
