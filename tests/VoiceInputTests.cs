@@ -26,10 +26,11 @@ namespace wisper.Tests
         private static extern int XCloseDisplay(IntPtr display);
 
         /// <summary>
-        /// 另一个应用的输入框：显示并获得焦点；没有窗口管理器时按键发往指针下的窗口，指针移到它上面
+        /// 另一个应用的输入框：在UI线程上显示并获得焦点；没有窗口管理器时按键发往指针下的窗口，指针移到它上面
         /// </summary>
-        private static TextBox ShowTargetTextBox(Form form)
+        private static TextBox ShowTargetTextBox()
         {
+            var form = new Form();
             var box = new TextBox { Multiline = true, AcceptsReturn = true, Dock = DockStyle.Fill };
             form.Text = "目标窗口";
             form.StartPosition = FormStartPosition.Manual;
@@ -54,10 +55,9 @@ namespace wisper.Tests
             ConfigManager.Shared.SetEnableSoundEffects(true);
             SettingsService.Shared.CurrentSettings.EnableSoundEffects = true;
             Ui.Run(() => App.Find<ComboBox>("cmbGlobalHotkey").SelectedItem = "LeftAlt");
-            var form = new Form();
+            var box = Ui.Run(ShowTargetTextBox);
             try
             {
-                var box = Ui.Run(() => ShowTargetTextBox(form));
                 Thread.Sleep(300);
 
                 Desktop.Xdotool("keydown Alt_L");
@@ -71,7 +71,7 @@ namespace wisper.Tests
             }
             finally
             {
-                Ui.Run(() => form.Close());
+                Ui.Run(() => box.FindForm().Close());
                 ConfigManager.Shared.SetEnableOverOver(false);
                 Environment.SetEnvironmentVariable("WISPER_SPEAKER_OUT", null);
             }
@@ -139,10 +139,9 @@ namespace wisper.Tests
         [Fact]
         public void TextAndOverOverKeysReachTheFocusedTextBox()
         {
-            var form = new Form();
+            var box = Ui.Run(ShowTargetTextBox);
             try
             {
-                var box = Ui.Run(() => ShowTargetTextBox(form));
                 Keys lastKey = Keys.None;
                 Ui.Run(() => box.KeyDown += (s, e) => lastKey = e.KeyData);
                 Thread.Sleep(300);
@@ -157,7 +156,7 @@ namespace wisper.Tests
             }
             finally
             {
-                Ui.Run(() => form.Close());
+                Ui.Run(() => box.FindForm().Close());
             }
         }
 
