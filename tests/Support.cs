@@ -39,6 +39,12 @@ namespace wisper.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             ready.Wait();
+            // 卸载测试域前先结束消息循环，否则卸载会一直等这个线程
+            AppDomain.CurrentDomain.DomainUnload += (s, e) =>
+            {
+                control.BeginInvoke(new Action(Application.ExitThread));
+                thread.Join(5000);
+            };
             return control;
         }
 
