@@ -51,19 +51,18 @@ typedef struct { uint16_t wFormatTag, nChannels; uint32_t nSamplesPerSec, nAvgBy
 #pragma pack(pop)
 typedef struct wavehdr { char *lpData; uint32_t dwBufferLength, dwBytesRecorded; uintptr_t dwUser;
                          uint32_t dwFlags, dwLoops; struct wavehdr *lpNext; uintptr_t reserved; } WAVEHDR;
-typedef struct { uint32_t wType; uint32_t u[2]; } MMTIME;   /* u[0]: ms / sample / cb */
 typedef void (*WAVECALLBACK)(void *h, uint32_t msg, uintptr_t inst, uintptr_t p1, uintptr_t p2);
 
 #define MAXDEV 64
 /* A buffer is due one buffer-duration after the previous one ended. After a short underrun
  * (queue empty for less than this) the clock is kept, so buffers written late catch up:
  * WaveOutEvent cannot be signalled here and refills only every DesiredLatency (300 ms) poll,
- * which would otherwise stretch playback. Longer gaps, start, pause and reset restart it. */
+ * which would otherwise stretch playback. Longer gaps, start and reset restart it. */
 #define SLACK_NS 500000000u
 #define QMAX 64
 
 struct dev {
-    int used, open, is_in, running;   /* running: waveIn started / waveOut not paused */
+    int used, open, is_in, running;   /* running: waveIn started; waveOut always */
     unsigned gen;
     WAVEFORMATEX fmt;
     uint32_t rate;                    /* bytes per second, never 0 */
@@ -76,7 +75,6 @@ struct dev {
     int underrun;                     /* queue ran empty while running */
     unsigned char *pcm;               /* waveIn: WAV data; freed by the worker */
     size_t pcm_len, pcm_pos;
-    uint64_t done_bytes;              /* waveOut: bytes of completed buffers since reset */
 };
 
 static pthread_mutex_t mu = PTHREAD_MUTEX_INITIALIZER;
@@ -182,7 +180,6 @@ static void *worker(void *arg)
         pop(d);
         d->next = due;
         if (!d->is_in) {   /* waveOut: played */
-            d->done_bytes += h->dwBufferLength;
             h->dwFlags = (h->dwFlags & ~WHDR_INQUEUE) | WHDR_DONE;
             continue;
         }
@@ -289,8 +286,6 @@ static MMRESULT enqueue(struct dev *d, WAVEHDR *hdr)
 }
 
 /* ---- waveIn ---- */
-EXPORT uint32_t waveInGetNumDevs(void) { return 1; }
-
 EXPORT MMRESULT waveInOpen(void **phwi, uintptr_t uDeviceID, const WAVEFORMATEX *pwfx,
                            uintptr_t dwCallback, uintptr_t dwInstance, uint32_t fdwOpen)
 {
@@ -333,8 +328,6 @@ EXPORT MMRESULT waveInReset(void *h) { return in_control(h, -1); }
 EXPORT MMRESULT waveInClose(void *h) { return close_dev(h, 1); }
 
 /* ---- waveOut ---- */
-EXPORT uint32_t waveOutGetNumDevs(void) { return 1; }
-
 EXPORT MMRESULT waveOutOpen(void **phwo, uintptr_t uDeviceID, const WAVEFORMATEX *pwfx,
                             uintptr_t dwCallback, uintptr_t dwInstance, uint32_t fdwOpen)
 {
@@ -360,46 +353,17 @@ EXPORT MMRESULT waveOutWrite(void *h, WAVEHDR *hdr, uint32_t cb)
     return r;
 }
 
-/* pause = 1: pause; 0: restart; -1: reset (all queued buffers done at once, position 0).
- * A paused buffer starts its full duration again on restart. */
-static MMRESULT out_control(void *h, int pause)
+/* All queued buffers are marked done at once. */
+EXPORT MMRESULT waveOutReset(void *h)
 {
     pthread_mutex_lock(&mu);
     struct dev *d = lookup(h, 0);
     if (d) {
-        if (pause == -1) { drop_queue(d, 1); d->done_bytes = 0; }
-        d->running = pause != 1;
+        drop_queue(d, 1);
         pthread_cond_broadcast(&cv);
     }
     pthread_mutex_unlock(&mu);
     return d ? MMSYSERR_NOERROR : MMSYSERR_INVALHANDLE;
 }
 
-EXPORT MMRESULT waveOutPause(void *h) { return out_control(h, 1); }
-EXPORT MMRESULT waveOutRestart(void *h) { return out_control(h, 0); }
-EXPORT MMRESULT waveOutReset(void *h) { return out_control(h, -1); }
 EXPORT MMRESULT waveOutClose(void *h) { return close_dev(h, 0); }
-
-EXPORT MMRESULT waveOutGetPosition(void *h, MMTIME *t, uint32_t cb)
-{
-    if (!t || cb < sizeof(MMTIME)) return MMSYSERR_INVALPARAM;
-    pthread_mutex_lock(&mu);
-    struct dev *d = lookup(h, 0);
-    if (d) {
-        uint64_t pos = d->done_bytes;
-        uint32_t ba = d->fmt.nBlockAlign ? d->fmt.nBlockAlign : 1;
-        if (d->running && d->qlen && !d->idle) {   /* part of the buffer now playing */
-            struct timespec n;
-            now(&n);
-            int64_t ns = (int64_t)(n.tv_sec - d->next.tv_sec) * 1000000000 + (n.tv_nsec - d->next.tv_nsec);
-            uint64_t part = ns > 0 ? (uint64_t)ns * d->rate / 1000000000u : 0;
-            uint32_t len = d->q[d->qhead]->dwBufferLength;
-            pos += part < len ? part - part % ba : len;
-        }
-        if (t->wType == 1) t->u[0] = (uint32_t)(pos * 1000 / d->rate);          /* TIME_MS */
-        else if (t->wType == 2) t->u[0] = (uint32_t)(pos / ba);                  /* TIME_SAMPLES */
-        else { t->wType = 4; t->u[0] = (uint32_t)pos; }                          /* TIME_BYTES */
-    }
-    pthread_mutex_unlock(&mu);
-    return d ? MMSYSERR_NOERROR : MMSYSERR_INVALHANDLE;
-}

@@ -108,24 +108,22 @@ namespace wisper.Core.HotkeyManager
         }
 
         /// <summary>
-        /// 处理窗口消息，WM_HOTKEY 属于已登记热键时返回 true
+        /// 处理窗口消息：记录属于已登记热键的 WM_HOTKEY
         /// </summary>
-        public bool ProcessMessage(ref Message m)
+        public void ProcessMessage(ref Message m)
         {
             if (m.Msg != WM_HOTKEY)
             {
-                return false;
+                return;
             }
             int id = m.WParam.ToInt32();
             lock (_lock)
             {
-                if (!_hotkeys.ContainsKey(id))
+                if (_hotkeys.ContainsKey(id))
                 {
-                    return false;
+                    _logger.LogDebug($"收到热键消息: {id}");
                 }
             }
-            _logger.LogDebug($"收到热键消息: {id}");
-            return true;
         }
 
         #endregion

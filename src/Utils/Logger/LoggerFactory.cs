@@ -17,7 +17,7 @@ namespace wisper.Utils.Logger
         /// <summary>
         /// 日志目录：与 Storage/Config/app.json 同在 Storage 下
         /// </summary>
-        public static string LogDirectory { get; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Storage", "Logs");
+        private static readonly string LogDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Storage", "Logs");
 
         /// <summary>
         /// 获取指定名称的日志器
