@@ -29,6 +29,25 @@ namespace wisper.Tests
         }
 
         [Fact]
+        public void ControllerSaveKeepsASettingWrittenThroughConfigManagerSinceTheLoad()
+        {
+            var controller = new SettingsController();
+            ConfigManager.Shared.SetEnableOverOver(!SettingsService.Shared.CurrentSettings.EnableOverOver);
+            var overOver = ConfigManager.Shared.GetEnableOverOver();
+            try
+            {
+                Assert.True(controller.SetMaxRecordingDuration(controller.GetMaxRecordingDuration() % 300 + 1));
+                Assert.Equal(overOver, ConfigManager.Shared.GetEnableOverOver());
+                Assert.Equal(overOver, SettingsService.Shared.CurrentSettings.EnableOverOver);
+                Assert.Equal(controller.GetMaxRecordingDuration(), ConfigManager.Shared.GetMaxRecordingDuration());
+            }
+            finally
+            {
+                ConfigManager.Shared.SetEnableOverOver(false);
+            }
+        }
+
+        [Fact]
         public void ControllerRejectsDurationsOutsideOneTo300AndUnknownHotkeys()
         {
             var controller = new SettingsController();

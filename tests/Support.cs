@@ -174,6 +174,17 @@ namespace wisper.Tests
         }
 
         /// <summary>
+        /// 服务器替身的输出里是否有含该文本的一行
+        /// </summary>
+        public static bool Printed(string text)
+        {
+            lock (_output)
+            {
+                return _output.Any(l => l.Contains(text));
+            }
+        }
+
+        /// <summary>
         /// 经 AuthService 用短信验证码登录
         /// </summary>
         public static string Login(string phone)

@@ -55,6 +55,7 @@ namespace wisper.Tests
             ConfigManager.Shared.SetEnableSoundEffects(true);
             SettingsService.Shared.CurrentSettings.EnableSoundEffects = true;
             Ui.Run(() => App.Find<ComboBox>("cmbGlobalHotkey").SelectedItem = "LeftAlt");
+            Ui.Run(() => App.Find<ComboBox>("cmbRecognitionLanguage").SelectedItem = "English 英语");
             var box = Ui.Run(ShowTargetTextBox);
             try
             {
@@ -68,6 +69,7 @@ namespace wisper.Tests
                 Assert.True(Ui.WaitFor(() => box.Text.Contains("秒") && box.Text.EndsWith(Environment.NewLine), 20000), $"输入框内容: {Ui.Run(() => box.Text)}");
                 Assert.Matches(@"1\.[4-6]", Ui.Run(() => box.Text));
                 Assert.True(new FileInfo(speaker).Length > 0, "完成音效没有播放");
+                Assert.True(TestServer.Printed("out_language=en）"), "识别请求没有带上所选的识别语言");
             }
             finally
             {

@@ -26,6 +26,7 @@ namespace wisper.Core.ConfigManager
             _configManager = ConfigManager.Shared;
             CurrentSettings = new SettingsModel();
             CurrentSettings.LoadFromConfig();
+            CurrentSettings.PropertyChanged += (sender, e) => _changedProperties.Add(e.PropertyName);
         }
 
         #endregion
@@ -34,6 +35,32 @@ namespace wisper.Core.ConfigManager
 
         private readonly ILogger _logger;
         private readonly ConfigManager _configManager;
+
+        /// <summary>
+        /// 自上次加载或保存以来经由 CurrentSettings 改动的属性
+        /// </summary>
+        private readonly HashSet<string> _changedProperties = new HashSet<string>();
+
+        /// <summary>
+        /// 各设置属性写入 ConfigManager 的方式（RecordingHotkeyType 经由 GlobalHotkey 保存）
+        /// </summary>
+        private static readonly Dictionary<string, Action<ConfigManager, SettingsModel>> _propertySavers = new Dictionary<string, Action<ConfigManager, SettingsModel>>
+        {
+            { nameof(SettingsModel.DeviceId), (config, settings) => config.SetDeviceId(settings.DeviceId) },
+            { nameof(SettingsModel.LaunchAtLogin), (config, settings) => config.SetLaunchAtLogin(settings.LaunchAtLogin) },
+            { nameof(SettingsModel.UserId), (config, settings) => config.SetUserId(settings.UserId) },
+            { nameof(SettingsModel.UserName), (config, settings) => config.SetUserName(settings.UserName) },
+            { nameof(SettingsModel.GlobalHotkey), (config, settings) => config.SetShotKeyStart(settings.GlobalHotkey) },
+            { nameof(SettingsModel.FloatingWindowPosition), (config, settings) => config.SetFloatingWindowPosition(settings.FloatingWindowPosition) },
+            { nameof(SettingsModel.EnableSoundEffects), (config, settings) => config.SetEnableSoundEffects(settings.EnableSoundEffects) },
+            { nameof(SettingsModel.MaxRecordingDuration), (config, settings) => config.SetMaxRecordingDuration(settings.MaxRecordingDuration) },
+            { nameof(SettingsModel.OutputLanguage), (config, settings) => config.SetOutputLanguage(settings.OutputLanguage) },
+            { nameof(SettingsModel.RecognitionLanguageCode), (config, settings) => config.SetRecognitionLanguageCode(settings.RecognitionLanguageCode) },
+            { nameof(SettingsModel.EnableDebugPopup), (config, settings) => config.SetEnableDebugPopup(settings.EnableDebugPopup) },
+            { nameof(SettingsModel.CurrentQasrType), (config, settings) => config.SetCurrentQasrType(settings.CurrentQasrType) },
+            { nameof(SettingsModel.EnableOverOver), (config, settings) => config.SetEnableOverOver(settings.EnableOverOver) },
+            { nameof(SettingsModel.OverOverKeyType), (config, settings) => config.SetOverOverKeyType(settings.OverOverKeyType) }
+        };
 
         /// <summary>
         /// 重置时清除的设置项（用户与设备信息不在其中）
@@ -63,13 +90,20 @@ namespace wisper.Core.ConfigManager
         public SettingsModel CurrentSettings { get; }
 
         /// <summary>
-        /// 保存当前设置
+        /// 保存当前设置：只写入自上次加载或保存以来改动的设置，其余设置项保持 ConfigManager 中的现值，然后重新加载
         /// </summary>
         public bool SaveSettings()
         {
             try
             {
-                CurrentSettings.SaveToConfig();
+                foreach (var name in _changedProperties)
+                {
+                    if (_propertySavers.TryGetValue(name, out var save))
+                    {
+                        save(_configManager, CurrentSettings);
+                    }
+                }
+                ReloadSettings();
                 _logger.LogInfo("设置已保存");
                 return true;
             }
@@ -99,7 +133,7 @@ namespace wisper.Core.ConfigManager
                 {
                     _configManager.RemoveValue(key);
                 }
-                CurrentSettings.LoadFromConfig();
+                ReloadSettings();
                 _logger.LogInfo("设置已重置为默认值");
                 return true;
             }
@@ -129,7 +163,7 @@ namespace wisper.Core.ConfigManager
             {
                 return false;
             }
-            CurrentSettings.LoadFromConfig();
+            ReloadSettings();
             return true;
         }
 
@@ -141,6 +175,19 @@ namespace wisper.Core.ConfigManager
         {
             var backupPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Storage", "Config", $"app_backup_{DateTime.Now:yyyyMMdd_HHmmss}.json");
             return _configManager.BackupSettings(backupPath) ? backupPath : string.Empty;
+        }
+
+        #endregion
+
+        #region Private Methods
+
+        /// <summary>
+        /// 从 ConfigManager 重新加载当前设置，并清空改动记录
+        /// </summary>
+        private void ReloadSettings()
+        {
+            CurrentSettings.LoadFromConfig();
+            _changedProperties.Clear();
         }
 
         #endregion

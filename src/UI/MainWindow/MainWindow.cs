@@ -1991,8 +1991,8 @@ namespace wisper.UI.MainWindow
                     _logger.LogInfo($"当前前台应用: {frontApp.ProcessName} - {frontApp.WindowTitle}");
                 }
 
-                // 获取输出语言配置
-                var outLanguageConfig = _configManager.GetValue<string>("/wisper/output/language", null);
+                // 获取设置页选择的识别语言
+                var outLanguageConfig = _configManager.GetRecognitionLanguageCode();
                 // Both "default" and an empty setting become null, meaning no output language is
                 // sent.
                 var outLanguage = (outLanguageConfig == "default" || string.IsNullOrEmpty(outLanguageConfig)) ? null : outLanguageConfig;
