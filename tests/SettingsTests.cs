@@ -19,12 +19,15 @@ namespace wisper.Tests
             Assert.True(controller.SetMaxRecordingDuration(120));
             Assert.True(controller.SetRecordingHotkeyType(HotkeyType.LeftAlt));
             Assert.True(controller.SetLaunchAtLogin(true));
+            Assert.True(controller.SetRecognitionLanguage("ja"));
 
             var loaded = new SettingsModel();
             loaded.LoadFromConfig();
             Assert.Equal(120, loaded.MaxRecordingDuration);
             Assert.Equal(HotkeyType.LeftAlt, loaded.RecordingHotkeyType);
             Assert.True(loaded.LaunchAtLogin);
+            Assert.Equal("ja", loaded.RecognitionLanguageCode);
+            Assert.Equal("ja", ConfigManager.Shared.GetRecognitionLanguageCode());
             Assert.Equal(ConfigManager.HotkeyType.LeftAlt, ConfigManager.Shared.GetRecordingHotkeyType());
         }
 

@@ -41,7 +41,7 @@ namespace wisper.UI.Controllers
         /// </summary>
         public string GetRecognitionLanguage()
         {
-            return _settings.RecognitionLanguage;
+            return _settings.RecognitionLanguageCode;
         }
         
         /// <summary>
@@ -55,7 +55,7 @@ namespace wisper.UI.Controllers
             {
                 // The field is changed before saving, as in every setter here. A false return or
                 // an exception leaves the new value in memory but not saved.
-                _settings.RecognitionLanguage = language;
+                _settings.RecognitionLanguageCode = language;
                 return _settingsService.SaveSettings();
             }
             catch (Exception ex)
