@@ -40,7 +40,7 @@ ensure_display() {
     if [ -z "${DISPLAY:-}" ]; then
         local n=90
         while [ -e "/tmp/.X11-unix/X$n" ] || [ -e "/tmp/.X$n-lock" ]; do n=$((n + 1)); done
-        Xvfb ":$n" -screen 0 1280x1024x24 >/dev/null 2>&1 &
+        Xvfb ":$n" -noreset -screen 0 1280x1024x24 >/dev/null 2>&1 &
         PIDS+=($!)
         export DISPLAY=":$n"
         for _ in $(seq 50); do [ -e "/tmp/.X11-unix/X$n" ] && break; sleep 0.1; done

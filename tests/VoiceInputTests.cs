@@ -55,7 +55,8 @@ namespace wisper.Tests
             ConfigManager.Shared.SetEnableSoundEffects(true);
             SettingsService.Shared.CurrentSettings.EnableSoundEffects = true;
             Ui.Run(() => App.Find<ComboBox>("cmbGlobalHotkey").SelectedItem = "LeftAlt");
-            Ui.Run(() => App.Find<ComboBox>("cmbRecognitionLanguage").SelectedItem = "English 英语");
+            // 先选第一项，English 才一定经过选择事件写入设置（重置设置后下拉框可能仍显示 English）
+            Ui.Run(() => { var combo = App.Find<ComboBox>("cmbRecognitionLanguage"); combo.SelectedIndex = 0; combo.SelectedItem = "English 英语"; });
             var box = Ui.Run(ShowTargetTextBox);
             try
             {
