@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using wisper.Core.ConfigManager;
 using wisper.Models.APIModels;
@@ -99,6 +102,26 @@ namespace wisper.Tests
             App.Click("btnRefreshDashboard");
             Assert.True(Ui.WaitFor(() => App.Find<Label>("lblUserInfo").Text == "用户: 未登录"));
             Assert.Equal("", ConfigManager.Shared.GetUserPhone());
+
+            // 启动时的刷新在线程池线程上运行（构造函数的 Task.Run），401 时的退出登录也在UI线程更新用户标签
+            TestServer.Login("13800000005");
+            AuthService.Shared.SetJWTToken("expired-token");
+            var uiThread = Ui.Run(() => Thread.CurrentThread);
+            Thread changedOn = null;
+            Ui.Run(() => App.Find<Label>("lblUserInfo").Text = "");
+            EventHandler changed = (s, e) => changedOn = Thread.CurrentThread;
+            Ui.Run(() => App.Find<Label>("lblUserInfo").TextChanged += changed);
+            try
+            {
+                var refresh = typeof(wisper.UI.MainWindow.MainWindow).GetMethod("RefreshDashboardData", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.True(Task.Run(() => (Task)refresh.Invoke(App.Window, null)).Wait(10000), "启动时的刷新没有结束");
+                Assert.Equal("用户: 未登录", Ui.Run(() => App.Find<Label>("lblUserInfo").Text));
+                Assert.Same(uiThread, changedOn);
+            }
+            finally
+            {
+                Ui.Run(() => App.Find<Label>("lblUserInfo").TextChanged -= changed);
+            }
         }
 
         [Fact]

@@ -197,6 +197,48 @@ namespace wisper.Tests
     }
 
     /// <summary>
+    /// 扣住一个请求的服务器：程序的下一个请求发到这里，收到后服务器地址改回原来的，Dispose 时才以 500 回答
+    /// </summary>
+    public sealed class HeldServer : IDisposable
+    {
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly TaskCompletionSource<bool> _release = new TaskCompletionSource<bool>();
+        private readonly Task _answered;
+        public readonly ManualResetEventSlim Received = new ManualResetEventSlim();
+
+        public HeldServer()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            _listener.Start();
+            Environment.SetEnvironmentVariable("WISPER_API_BASE_URL", $"http://127.0.0.1:{port}");
+            _answered = Task.Run(async () =>
+            {
+                var context = await _listener.GetContextAsync();
+                Environment.SetEnvironmentVariable("WISPER_API_BASE_URL", TestServer.BaseUrl);
+                Received.Set();
+                await _release.Task;
+                context.Response.StatusCode = 500;
+                context.Response.Close();
+            });
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("WISPER_API_BASE_URL", TestServer.BaseUrl);
+            _release.TrySetResult(true);
+            if (Received.IsSet)
+            {
+                _answered.Wait(5000);
+            }
+            _listener.Close();
+        }
+    }
+
+    /// <summary>
     /// 虚拟显示上的按键（xdotool）与测试音频
     /// </summary>
     public static class Desktop

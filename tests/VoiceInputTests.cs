@@ -81,6 +81,36 @@ namespace wisper.Tests
         }
 
         [Fact]
+        public void ADictationDuringTheLastOnesPendingRecognitionIsStillTyped()
+        {
+            TestServer.Login("13800000011");
+            Environment.SetEnvironmentVariable("WISPER_MIC_WAV", Desktop.WriteToneWav(3));
+            Ui.Run(() => App.Find<ComboBox>("cmbGlobalHotkey").SelectedItem = "LeftAlt");
+            var box = Ui.Run(ShowTargetTextBox);
+            try
+            {
+                Thread.Sleep(300);
+                using (var server = new HeldServer())
+                {
+                    Desktop.Xdotool("keydown Alt_L");
+                    Thread.Sleep(1000);
+                    Desktop.Xdotool("keyup Alt_L");
+                    Assert.True(server.Received.Wait(10000), "第一次识别请求没有发出");
+                    Desktop.Xdotool("keydown Alt_L");
+                    Thread.Sleep(500);
+                }
+                Thread.Sleep(1000);
+                Desktop.Xdotool("keyup Alt_L");
+
+                Assert.True(Ui.WaitFor(() => box.Text.Contains("秒"), 20000), "第二次听写没有输入");
+            }
+            finally
+            {
+                Ui.Run(() => box.FindForm().Close());
+            }
+        }
+
+        [Fact]
         public void RecorderClosesTheWavFileOnStopAndASecondStopGivesNothing()
         {
             Environment.SetEnvironmentVariable("WISPER_MIC_WAV", Desktop.WriteToneWav(2));

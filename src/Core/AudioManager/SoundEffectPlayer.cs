@@ -37,6 +37,7 @@ namespace wisper.Core.AudioManager
         {
             // Plays one file at a time: a cue still playing is stopped first. A missing file or a
             // playback error is logged and never thrown to the caller.
+            AudioFileReader audioFile = null;
             try
             {
                 if (!File.Exists(filePath))
@@ -49,7 +50,7 @@ namespace wisper.Core.AudioManager
                 StopCurrentPlayback();
 
                 // 创建音频文件读取器
-                var audioFile = new AudioFileReader(filePath);
+                audioFile = new AudioFileReader(filePath);
                 
                 // 创建播放器
                 waveOut = new WaveOutEvent();
@@ -78,6 +79,8 @@ namespace wisper.Core.AudioManager
             catch (Exception ex)
             {
                 _logger.LogError($"播放音效失败: {ex.Message}");
+                // 初始化失败时不会触发 PlaybackStopped，读取器在此释放
+                audioFile?.Dispose();
             }
         }
 

@@ -129,9 +129,10 @@ namespace wisper.UI.FloatingWindow
                 // 目标值归零
                 for (int i = 0; i < targetSamples.Length; i++)
                 {
-                    // Only the targets are cleared. Drawn heights keep their last values, because
-                    // the lerp runs on the timer that was just stopped.
+                    // The drawn heights are cleared too, because the lerp runs on the timer that
+                    // was just stopped.
                     targetSamples[i] = 0;
+                    audioSamples[i] = 0;
                 }
 
                 hue = 0f;

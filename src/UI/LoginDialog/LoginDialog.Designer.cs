@@ -79,7 +79,7 @@ namespace wisper.UI.LoginDialog
             this.lblLoading.AutoSize = true;
             this.lblLoading.Font = new System.Drawing.Font("微软雅黑", 10F);
             this.lblLoading.ForeColor = System.Drawing.Color.FromArgb(74, 144, 226);
-            this.lblLoading.Location = new System.Drawing.Point(233, 650);
+            this.lblLoading.Location = new System.Drawing.Point(233, 500);
             this.lblLoading.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
             this.lblLoading.Name = "lblLoading";
             this.lblLoading.Size = new System.Drawing.Size(102, 23);

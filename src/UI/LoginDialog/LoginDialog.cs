@@ -198,6 +198,8 @@ namespace wisper.UI.LoginDialog
             path.AddArc(0, pnlMain.Height - radius, radius, radius, 90, 90);
             path.CloseFigure();
             pnlMain.Region = new Region(path);
+            // Region 复制了路径，路径本身在此释放
+            path.Dispose();
         }
 
         #region 事件处理
@@ -344,6 +346,12 @@ namespace wisper.UI.LoginDialog
 
                 _logger.LogInfo($"验证码发送完成，响应: Success={response.Success}, Message={response.Message}");
 
+                // 请求期间对话框已关闭时不再更新界面
+                if (IsDisposed || !IsHandleCreated)
+                {
+                    return;
+                }
+
                 // SendVerificationCodeAsync is awaited with ConfigureAwait(false), so this code
                 // may run on a pool thread. Every control access below therefore goes through
                 // Invoke back onto the UI thread.
@@ -373,6 +381,11 @@ namespace wisper.UI.LoginDialog
             {
                 _logger.LogError($"发送验证码异常: {ex.Message}");
                 _logger.LogError($"异常堆栈: {ex.StackTrace}");
+                // 对话框已关闭时无处显示，只记日志
+                if (IsDisposed || !IsHandleCreated)
+                {
+                    return;
+                }
                 // 在UI线程中执行UI更新
                 this.Invoke(new Action(() =>
                 {

@@ -77,8 +77,9 @@ namespace wisper.UI.MainWindow
         /// </summary>
         private bool _isRecognizing = false;
         /// <summary>
-        /// Set by StartRecording and cleared when starting or stopping fails or when recognition
-        /// finishes. StartRecognition does nothing while it is null or empty.
+        /// Set by StartRecording and cleared when starting or stopping fails or when the
+        /// recognition of that recording finishes. StartRecognition does nothing while it is null
+        /// or empty.
         /// </summary>
         private string _currentRecordingPath = null;
 
@@ -1232,8 +1233,15 @@ namespace wisper.UI.MainWindow
                 // Only an Unauthorized error with code 401 logs the user out; every other failure
                 // keeps the current values.
                 _logger.LogWarning("用户认证失败，可能需要重新登录");
-                // 认证失败时清空数据
-                LogoutUser();
+                // 认证失败时清空数据；启动时的刷新在线程池线程上运行，退出登录会更新控件，须回到UI线程
+                if (this.InvokeRequired)
+                {
+                    this.Invoke(new Action(LogoutUser));
+                }
+                else
+                {
+                    LogoutUser();
+                }
             }
             catch (Exception ex)
             {
@@ -1951,6 +1959,8 @@ namespace wisper.UI.MainWindow
         private async void StartRecognition()
         {
             _logger.LogInfo("[StartRecognition] ========== 开始语音识别流程 ==========");
+            // 本次识别的录音路径：识别期间可能已开始新的录音
+            string recordingPath = _currentRecordingPath;
 
             try
             {
@@ -2041,9 +2051,12 @@ namespace wisper.UI.MainWindow
             finally
             {
                 // Runs on every exit, so the next recognition starts with a clean path even after
-                // a failure.
+                // a failure. A newer recording started meanwhile keeps its own path.
                 _isRecognizing = false;
-                _currentRecordingPath = null;
+                if (_currentRecordingPath == recordingPath)
+                {
+                    _currentRecordingPath = null;
+                }
             }
         }
 
