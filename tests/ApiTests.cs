@@ -93,7 +93,7 @@ namespace wisper.Tests
             var text = QASRService.Shared.RecognizeAudioFileAsync("wav", File.ReadAllBytes(Desktop.WriteToneWav(1))).Result.Text;
             Ui.Run(() => App.Find<Label>("lblWordCountValue").Text = "");
 
-            App.Click("btnEmoji");
+            App.Click("btnDashboard");
             App.Click("btnRefreshDashboard");
             Assert.True(Ui.WaitFor(() => App.Find<Label>("lblWordCountValue").Text == text.Length.ToString()));
 
@@ -136,7 +136,7 @@ namespace wisper.Tests
             }
             finally
             {
-                App.Click("btnEmoji");
+                App.Click("btnDashboard");
             }
         }
     }

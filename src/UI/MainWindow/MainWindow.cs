@@ -161,7 +161,7 @@ namespace wisper.UI.MainWindow
 
             // 设置按钮事件
             btnSettings.Click += btnSettings_Click;
-            btnEmoji.Click += btnEmoji_Click;
+            btnDashboard.Click += btnDashboard_Click;
             btnHotwords.Click += btnHotwords_Click;
 
             // 设置用户信息点击事件
@@ -252,7 +252,7 @@ namespace wisper.UI.MainWindow
             ShowPanel(pnlSettings);
         }
 
-        private void btnEmoji_Click(object sender, EventArgs e)
+        private void btnDashboard_Click(object sender, EventArgs e)
         {
             ShowPanel(pnlDashboard);
         }
@@ -300,8 +300,8 @@ namespace wisper.UI.MainWindow
             var inactiveTextColor = Color.FromArgb(200, 200, 200);
             
             // 重置所有按钮状态
-            btnEmoji.BackColor = inactiveColor;
-            btnEmoji.ForeColor = inactiveTextColor;
+            btnDashboard.BackColor = inactiveColor;
+            btnDashboard.ForeColor = inactiveTextColor;
             btnHotwords.BackColor = inactiveColor;
             btnHotwords.ForeColor = inactiveTextColor;
             btnSettings.BackColor = inactiveColor;
@@ -310,8 +310,8 @@ namespace wisper.UI.MainWindow
             // 设置当前活跃按钮状态
             if (activePanel == pnlDashboard)
             {
-                btnEmoji.BackColor = activeColor;
-                btnEmoji.ForeColor = activeTextColor;
+                btnDashboard.BackColor = activeColor;
+                btnDashboard.ForeColor = activeTextColor;
             }
             else if (activePanel == pnlHotwords)
             {
@@ -3051,7 +3051,7 @@ namespace wisper.UI.MainWindow
         private Label lblUserInfo;
         private Button btnSettings;
         private Button btnHotwords;
-        private Button btnEmoji;
+        private Button btnDashboard;
         private PictureBox picAppIcon;
         private Label lblAppTitle;
         private Panel mainPanel;
@@ -3131,7 +3131,7 @@ namespace wisper.UI.MainWindow
             this.lblUserInfo = new Label();
             this.btnSettings = new Button();
             this.btnHotwords = new Button();
-            this.btnEmoji = new Button();
+            this.btnDashboard = new Button();
             this.picAppIcon = new PictureBox();
             this.lblAppTitle = new Label();
             this.mainPanel = new Panel();
@@ -3203,7 +3203,7 @@ namespace wisper.UI.MainWindow
             this.sidePanel.Controls.Add(this.lblUserInfo);
             this.sidePanel.Controls.Add(this.btnSettings);
             this.sidePanel.Controls.Add(this.btnHotwords);
-            this.sidePanel.Controls.Add(this.btnEmoji);
+            this.sidePanel.Controls.Add(this.btnDashboard);
             this.sidePanel.Controls.Add(this.picAppIcon);
             this.sidePanel.Controls.Add(this.lblAppTitle);
             this.sidePanel.Dock = DockStyle.Left;
@@ -3264,24 +3264,24 @@ namespace wisper.UI.MainWindow
             this.btnHotwords.UseVisualStyleBackColor = false;
             this.btnHotwords.Click += new EventHandler(this.btnHotwords_Click);
             // 
-            // btnEmoji
+            // btnDashboard
             // 
-            this.btnEmoji.BackColor = Color.FromArgb(140, 50, 57, 72);
-            this.btnEmoji.FlatAppearance.BorderSize = 0;
-            this.btnEmoji.FlatAppearance.MouseDownBackColor = Color.FromArgb(180, 65, 72, 87);
-            this.btnEmoji.FlatAppearance.MouseOverBackColor = Color.FromArgb(160, 60, 67, 82);
-            this.btnEmoji.FlatStyle = FlatStyle.Flat;
-            this.btnEmoji.Font = new Font("微软雅黑", 10F);
-            this.btnEmoji.ForeColor = Color.White;
-            this.btnEmoji.Location = new Point(30, 150);
-            this.btnEmoji.Margin = new Padding(4);
-            this.btnEmoji.Name = "btnEmoji";
-            this.btnEmoji.Size = new Size(315, 60);
-            this.btnEmoji.TabIndex = 1;
-            this.btnEmoji.Text = "📊 仪表盘";
-            this.btnEmoji.TextAlign = ContentAlignment.MiddleLeft;
-            this.btnEmoji.UseVisualStyleBackColor = false;
-            this.btnEmoji.Click += new EventHandler(this.btnEmoji_Click);
+            this.btnDashboard.BackColor = Color.FromArgb(140, 50, 57, 72);
+            this.btnDashboard.FlatAppearance.BorderSize = 0;
+            this.btnDashboard.FlatAppearance.MouseDownBackColor = Color.FromArgb(180, 65, 72, 87);
+            this.btnDashboard.FlatAppearance.MouseOverBackColor = Color.FromArgb(160, 60, 67, 82);
+            this.btnDashboard.FlatStyle = FlatStyle.Flat;
+            this.btnDashboard.Font = new Font("微软雅黑", 10F);
+            this.btnDashboard.ForeColor = Color.White;
+            this.btnDashboard.Location = new Point(30, 150);
+            this.btnDashboard.Margin = new Padding(4);
+            this.btnDashboard.Name = "btnDashboard";
+            this.btnDashboard.Size = new Size(315, 60);
+            this.btnDashboard.TabIndex = 1;
+            this.btnDashboard.Text = "📊 仪表盘";
+            this.btnDashboard.TextAlign = ContentAlignment.MiddleLeft;
+            this.btnDashboard.UseVisualStyleBackColor = false;
+            this.btnDashboard.Click += new EventHandler(this.btnDashboard_Click);
             // 
             // picAppIcon
             // 
