@@ -218,17 +218,15 @@ namespace wisper.UI.FloatingWindow
             int height = this.Height;
             float centerY = height / 2f;
             
-            int barCount = SAMPLE_COUNT;
-            float barWidth = BAR_WIDTH;
             // Six bars of 4 px plus five gaps of 4 px give 44 px. startX centres them and goes
             // negative, clipping the outer bars, when the control is narrower than 44 px.
-            float totalBarsWidth = barCount * barWidth + (barCount - 1) * BAR_SPACING;
+            float totalBarsWidth = SAMPLE_COUNT * BAR_WIDTH + (SAMPLE_COUNT - 1) * BAR_SPACING;
             float startX = (width - totalBarsWidth) / 2f;
 
             // 绘制六个竖起的胶囊形条形图
-            for (int i = 0; i < barCount; i++)
+            for (int i = 0; i < SAMPLE_COUNT; i++)
             {
-                float x = startX + i * (barWidth + BAR_SPACING);
+                float x = startX + i * (BAR_WIDTH + BAR_SPACING);
                 
                 // 获取当前条形的音频强度值
                 float intensity = Math.Max(MIN_HEIGHT_RATIO, Math.Min(MAX_HEIGHT_RATIO, audioSamples[i]));
@@ -243,7 +241,7 @@ namespace wisper.UI.FloatingWindow
                 Color barColor = CreateDynamicColor(intensity, i);
                 
                 // 绘制胶囊形状的条形
-                DrawRoundedBar(g, x, y, barWidth, barHeight, barColor);
+                DrawRoundedBar(g, x, y, BAR_WIDTH, barHeight, barColor);
             }
         }
 
@@ -253,11 +251,10 @@ namespace wisper.UI.FloatingWindow
         private Color CreateDynamicColor(float intensity, int barIndex)
         {
             // 基于hue的色相动画以及条形的位置差异
-            float currentHue = hue;
             // Offsets are 0, 10, 20, 30, 40 and 50 degrees for the six bars. With hue below 360,
             // the modulo keeps the sum in 0..360.
             float hueOffset = barIndex * 10f % 60f; // 确保颜色在可控范围内
-            float adjustedHue = (currentHue + hueOffset) % 360f;
+            float adjustedHue = (hue + hueOffset) % 360f;
 
             // 获取强度值，用于控制亮度和饱和度
             float saturation = 0.7f + intensity * 0.3f;      // 0.7-1.0范围
