@@ -138,21 +138,20 @@ namespace wisper.UI.FloatingWindow
             {
                 // 计算圆点位置
                 float dotX = startX + i * dotSpacing;
-                float dotY = centerY;
 
                 // 每个点有不同的动画相位，创造波浪效果
                 float phase = i * 0.2f; // 相位偏移
                 // Each dot lags the previous one by 0.2 of a cycle, which is 200 ms.
                 float progress = (animationProgress + phase) % 1f;
 
-                // 计算缩放比例和透明度
-                float scale = CalculateDotSize(progress);
+                // 计算圆点大小和透明度
+                float dotSize = CalculateDotSize(progress);
                 // Size runs 3..8 px and alpha runs 0.3..1.0, both driven by the same sine.
                 float alpha = CalculateDotAlpha(progress);
 
                 // 绘制主圆点
                 Color dotColor = Color.FromArgb((int)(alpha * 255), primaryColor);
-                DrawDot(g, dotX, dotY, scale, dotColor);
+                DrawDot(g, dotX, centerY, dotSize, dotColor);
             }
         }
 

@@ -2876,14 +2876,13 @@ namespace wisper.UI.MainWindow
                 // 绘制文字
                 using (var brush = new SolidBrush(Color.White))
                 {
-                    var rect = bounds;
                     var format = new StringFormat
                     {
                         Alignment = StringAlignment.Center,
                         LineAlignment = StringAlignment.Center
                     };
                     // The drawn text is fixed; the subitem text is not read.
-                    e.Graphics.DrawString("删除", lvHotwords.Font, brush, rect, format);
+                    e.Graphics.DrawString("删除", lvHotwords.Font, brush, bounds, format);
                 }
             }
             else
